@@ -1,0 +1,8 @@
+namespace ShareLib
+{
+    public abstract class BaseShareList : SharedObject
+    {
+        public abstract object[] GetObjects();
+        public abstract void SetObjects(object[] objects);
+    }
+}

@@ -1,0 +1,10 @@
+using Lidgren.Network;
+
+namespace ShareLib
+{
+    public class ConnectedClient
+    {
+        public NetConnection conn;
+        public int clientId = -1;
+    }
+}
