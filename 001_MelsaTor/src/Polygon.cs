@@ -435,7 +435,7 @@ namespace MelsaTor
 
         public Vector2 ClosestPointOnEdge(Vector2 point)
         {
-            return contours.Min(c => c.ClosestPointOnEdge(point));
+            return contours.Select(c => c.ClosestPointOnEdge(point)).ArgMin(p => p.Distance(point));
         }
 
         public Vertex2 FindClosestVertex(Vector2 point)
@@ -472,11 +472,11 @@ namespace MelsaTor
             if (poly.num_contours == 0)
                 return;
 
-            short[] isHoleIn = new short[poly.num_contours];
+            int[] isHoleIn = new int[poly.num_contours];
 
             // contour
             IntPtr ptrContour = poly.hole;
-            // Hole flags are read as 16-bit values.
+            // Hole flags are read as 32-bit ints, as GpcPolygon writes them.
             System.Runtime.InteropServices.Marshal.Copy(poly.hole, isHoleIn, 0, poly.num_contours);
             ptrContour = poly.contour;
             for (var contIndex = 0; contIndex < poly.num_contours; contIndex++)
@@ -497,10 +497,10 @@ namespace MelsaTor
                                                   typeof(GpcWrapper.
                                                              gpc_vertex));
                     newContour.AddVertex(new Vector2(gpcV.x, gpcV.y));
-                    // Pointer arithmetic through uint steps one native struct at a time.
-                    ptrVertexList = (IntPtr)((uint)ptrVertexList + System.Runtime.InteropServices.Marshal.SizeOf(gpcV));
+                    // Pointer arithmetic through long steps one native struct at a time.
+                    ptrVertexList = (IntPtr)((long)ptrVertexList + System.Runtime.InteropServices.Marshal.SizeOf(gpcV));
                 }
-                ptrContour = (IntPtr)((uint)ptrContour + System.Runtime.InteropServices.Marshal.SizeOf(gpcVL));
+                ptrContour = (IntPtr)((long)ptrContour + System.Runtime.InteropServices.Marshal.SizeOf(gpcVL));
             }
         }
 
@@ -552,11 +552,11 @@ namespace MelsaTor
                         point.y = contours[c].vertices[i].pos.Y;
                         System.Runtime.InteropServices.Marshal.
                             StructureToPtr(point, j, false);
-                        j = (IntPtr)((uint)j + System.Runtime.InteropServices.Marshal.SizeOf(point));
+                        j = (IntPtr)((long)j + System.Runtime.InteropServices.Marshal.SizeOf(point));
                     }
                     System.Runtime.InteropServices.Marshal.
                         StructureToPtr(gpc_vertices, k, false);
-                    k = (IntPtr)((uint)k + System.Runtime.InteropServices.Marshal.SizeOf(gpc_vertices));
+                    k = (IntPtr)((long)k + System.Runtime.InteropServices.Marshal.SizeOf(gpc_vertices));
                 }
                 return result;
             }
@@ -624,7 +624,7 @@ namespace MelsaTor
 
                     thisStrip.Add(new Vector2(arrayData.x, arrayData.y));
 
-                    ptrV = (IntPtr)((uint)ptrV + System.Runtime.InteropServices.Marshal.SizeOf(arrayData));
+                    ptrV = (IntPtr)((long)ptrV + System.Runtime.InteropServices.Marshal.SizeOf(arrayData));
                 }
 
                 // a strip of 3 verticies forms one triangle, then each additional vertex forms a smaller triangle
@@ -638,7 +638,7 @@ namespace MelsaTor
                     result.Add(p);
                 }
 
-                stripPtr = (IntPtr)((uint)stripPtr + System.Runtime.InteropServices.Marshal.SizeOf(gpcV));
+                stripPtr = (IntPtr)((long)stripPtr + System.Runtime.InteropServices.Marshal.SizeOf(gpcV));
             }
 
             return result;
