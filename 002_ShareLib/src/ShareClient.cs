@@ -37,7 +37,7 @@ namespace ShareLib
             client.SetMessageTypeEnabled(NetMessageType.ConnectionRejected, true);
             client.SetMessageTypeEnabled(NetMessageType.DebugMessage, true);
             client.Start();
-            client.DiscoverLocalServers(6696);
+            client.DiscoverLocalServers(port);
             readBuffer = client.CreateBuffer();
             log.LogMessage("Client started");
 
