@@ -1,10 +1,4 @@
 #region Using Statements
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 #endregion
 
 namespace Attackios
@@ -23,7 +17,7 @@ namespace Attackios
 
         public void Update()
         {
-            
+            world.UpdateLogic();
         }
     }
 }

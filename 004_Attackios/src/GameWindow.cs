@@ -27,7 +27,7 @@ namespace Attackios
         AttackiosWorld world;
         PlayerInfo myPlayer;
 
-        Map map;
+        MapInfo map;
         
         BasicEffect basicEffect;
         

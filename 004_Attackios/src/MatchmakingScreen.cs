@@ -47,6 +47,14 @@ namespace Attackios
                     InitializeMatchmaking();
             if (world != null)
                 UpdatePlayersList();
+
+            // The game window takes over the client's updates on its own thread once everyone is
+            // ready, so this timer stops first.
+            if (world != null && world.players.Count > 0 && world.players.All(p => p.ready))
+            {
+                networkTimer.Enabled = false;
+                GameWindow.StartGameWindow(client, world, myPlayerInfo);
+            }
         }
 
         public void UpdatePlayersList()
@@ -64,10 +72,9 @@ namespace Attackios
         {
             world = (AttackiosWorld)client.sharedObjects.First(o=>o.obj is AttackiosWorld).obj;
             serverMessageLabel.Text = "Server message: " + world.ServerMessageOfTheDay;
-            // Adds this player to the shared list, then flushes both the list and the entry so
-            // other clients see it.
+            // Adds this player to the shared list, which the server owns and flushes, then flushes
+            // the entry so other clients see it.
             world.players.Add(myPlayerInfo);
-            client.Flush(world.players);
             client.Flush(myPlayerInfo);
         }
 
