@@ -2,22 +2,12 @@ using MelsaTor;
 using Tao.OpenGl;
 using Xunit;
 using static Tests.GlWindow;
+using static Tests.MelsaTorTests;
 
 namespace Tests
 {
     public class DrawingTests
     {
-        static Polygon Square(double x, double y, double size)
-        {
-            var p = new Polygon();
-            var c = p.CreateContour();
-            c.AddVertex(new Vector2(x, y));
-            c.AddVertex(new Vector2(x + size, y));
-            c.AddVertex(new Vector2(x + size, y + size));
-            c.AddVertex(new Vector2(x, y + size));
-            return p;
-        }
-
         [Fact]
         public void MeshAndFilledPolygonAreDrawnWhereExpected()
         {

@@ -11,7 +11,7 @@ namespace Tests
 {
     public class MelsaTorTests
     {
-        static Polygon Square(double x, double y, double size)
+        internal static Polygon Square(double x, double y, double size)
         {
             var p = new Polygon();
             var c = p.CreateContour();

@@ -65,12 +65,15 @@ namespace MelsaTor
             var axis = y.CrossProduct(d);
             var s = axis.Length();
             var c = y.Dot(d);
-            // Rodrigues' formula; opposite to +Y the axis vanishes, so X serves as the axis.
+            // Rodrigues' formula. Along +Y or against it the axis vanishes; X serves then, since
+            // the turn is either none or half a turn.
             if (s < 1e-12)
-                axis = c > 0 ? new Vector3(0, 0, 1) : new Vector3(1, 0, 0);
+            {
+                axis = new Vector3(1, 0, 0);
+                s = 0;
+            }
             else
                 axis = axis / s;
-            if (s < 1e-12) s = 0;
             var t = 1 - c;
             double x = axis.X, yy = axis.Y, z = axis.Z;
             var r = result.MatrixForm;
