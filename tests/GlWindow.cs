@@ -4,6 +4,11 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Tao.OpenGl;
 using Tao.Sdl;
+using Xunit;
+
+// Xlib is not thread-safe: SDL here and Windows Forms in the game's tests must not open the
+// display at the same time, so test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {

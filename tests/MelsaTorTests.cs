@@ -212,8 +212,8 @@ namespace Tests
             Assert.Equal(new MyColor(1, 0, 0, 1), c);
             Assert.Equal(0x0000FF, c.BGR);
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), c.SystemDrawingColor);
-            Assert.True(new MyColor(0, 0, 0, 0) == Color.FromArgb(0, 0, 0, 0));
-            Assert.False(MyColor.White == Color.White);
+            Assert.True(MyColor.White == Color.White);
+            Assert.True(MyColor.White != Color.Red);
 
             var order = new List<int>();
             var e = new PrioritizedEvent<Action<int>>();

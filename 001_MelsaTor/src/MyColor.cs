@@ -55,9 +55,8 @@ namespace MelsaTor
         {
             // A struct cast to a nullable is never null, so this test alone never returns false.
             if ((MyColor?)a == null || b == null) return false;
-            // Compares 0..1 doubles against 0..255 bytes, so only channels at 0 match; for example
-            // white against white is false.
-            return a.A == b.A && a.R == b.R && a.G == b.G && a.B == b.B;
+            // Compares in MyColor's 0..1 range, after the same conversion as the constructor.
+            return a.Equals(new MyColor(b));
         }
 
         static public bool operator != (MyColor a, Color b) { return !(a == b); }
