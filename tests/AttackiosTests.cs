@@ -14,7 +14,6 @@ using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;
 
 namespace Tests
 {
-    [Collection("Network")]
     public class AttackiosTests
     {
         static AttackiosWorld World(ShareViewer viewer)

@@ -6,8 +6,8 @@ using Tao.OpenGl;
 using Tao.Sdl;
 using Xunit;
 
-// Xlib is not thread-safe: SDL here and Windows Forms in the game's tests must not open the
-// display at the same time, so test classes run one after another.
+// Test classes run one after another: the network tests bind ports one at a time, and Xlib is not
+// thread-safe, so SDL here and Windows Forms in the game's tests must not open the display at once.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

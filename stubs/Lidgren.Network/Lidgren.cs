@@ -202,9 +202,11 @@ namespace Lidgren.Network
                         return;
                     }
                     received.AddRange(chunk.Take(count));
-                    while (received.Count >= 5 && received.Count >= 5 + BitConverter.ToInt32(received.ToArray(), 0))
+                    while (received.Count >= 5)
                     {
                         var size = BitConverter.ToInt32(received.ToArray(), 0);
+                        if (received.Count < 5 + size)
+                            break;
                         var frame = (Frame)received[4];
                         var payload = received.Skip(5).Take(size).ToArray();
                         received.RemoveRange(0, 5 + size);
