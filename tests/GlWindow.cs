@@ -6,8 +6,8 @@ using Tao.OpenGl;
 using Tao.Sdl;
 using Xunit;
 
-// Test classes run one after another: the network tests bind ports one at a time, and Xlib is not
-// thread-safe, so SDL here and Windows Forms in the game's tests must not open the display at once.
+// Test classes run one after another: the network tests bind ports one at a time, and SDL here and
+// Windows Forms in the game's tests open the display one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
