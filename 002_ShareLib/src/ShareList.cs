@@ -28,6 +28,7 @@ namespace ShareLib
 
         // Methods that modify the list are modified to call into the callbacks 
         //  for network access
+        [ShareRPC]
         public void Add(T item)
         {
             if (myGUID.ClientID == shareViewer.myClientId)
@@ -42,6 +43,7 @@ namespace ShareLib
 
         }
 
+        [ShareRPC]
         public bool Remove(T item)
         {
             if (myGUID.ClientID == shareViewer.myClientId)
@@ -85,14 +87,32 @@ namespace ShareLib
             return list.IndexOf(item);
         }
 
+        [ShareRPC]
         public void Insert(int index, T item)
         {
-            list.Insert(index, item);
+            if (myGUID.ClientID == shareViewer.myClientId)
+            {
+                list.Insert(index, item);
+                shareViewer.Flush(this);
+            }
+            else
+            {
+                shareViewer.InvokeRPC(myGUID.ClientID, this, "Insert", index, item);
+            }
         }
 
+        [ShareRPC]
         public void RemoveAt(int index)
         {
-            Remove(this[index]);
+            if (myGUID.ClientID == shareViewer.myClientId)
+            {
+                list.RemoveAt(index);
+                shareViewer.Flush(this);
+            }
+            else
+            {
+                shareViewer.InvokeRPC(myGUID.ClientID, this, "RemoveAt", index);
+            }
         }
 
         [ShareIgnore]

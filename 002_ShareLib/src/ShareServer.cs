@@ -30,8 +30,9 @@ namespace ShareLib
 		public override void SendObject (NetObject obj, int targetClientId, NetChannel channel)
 		{
 			if (targetClientId == 0) return;
-			ConnectedClient c = connectedClients.First(c2 => c2.clientId == targetClientId);
-			server.SendObject(obj, c.conn, channel);
+			ConnectedClient c = connectedClients.FirstOrDefault(c2 => c2.clientId == targetClientId);
+			if (c != null)
+				server.SendObject(obj, c.conn, channel);
 		}
 		
 		

@@ -12,6 +12,12 @@ namespace ShareLib
  
     }
 
+    // Marks a method that other peers may call by RPC
+    public class ShareRPC : Attribute
+    {
+
+    }
+
     public class ShareContract : Attribute
     {
         public ShareType ShareType;

@@ -19,6 +19,12 @@ namespace ShareLib
                 value = nb.ReadInt32();
             else if (type == typeof(double))
                 value = nb.ReadDouble();
+            else if (type == typeof(float))
+                value = nb.ReadSingle();
+            else if (type == typeof(long))
+                value = nb.ReadInt64();
+            else if (type.IsEnum)
+                value = Enum.ToObject(type, nb.ReadInt64());
             else if (type == typeof(Vector2))
                 value = new Vector2(nb.ReadDouble(), nb.ReadDouble());
             else if (type == typeof(Angle1))

@@ -54,6 +54,12 @@ namespace ShareLib
                     nb.Write((int)obj);
                 else if (obj is double)
                     nb.Write((double)obj);
+                else if (obj is float)
+                    nb.Write((float)obj);
+                else if (obj is long)
+                    nb.Write((long)obj);
+                else if (obj is Enum)
+                    nb.Write(Convert.ToInt64(obj));
                 else if (obj is Vector2)
                 {
                     nb.Write(((Vector2)obj).X);
@@ -82,6 +88,8 @@ namespace ShareLib
                     foreach (object o in arr)
                     {
                         byte[] elementBytes = SerializeValue(o, shareObjects);
+                        if (elementBytes == null)
+                            return null;
 
                         nb.Write(elementBytes.Length);
                         nb.Write(elementBytes);
@@ -120,7 +128,12 @@ namespace ShareLib
             if (t != null)
                 return t;
 
-            return System.Type.GetType(assemblyQualifiedName);
+            // Only ShareLib's types and those of assemblies built on it are created from the network
+            t = System.Type.GetType(assemblyQualifiedName);
+            string shareLib = typeof(ShareViewer).Assembly.FullName;
+            if (t != null && t.Assembly.FullName != shareLib && !t.Assembly.GetReferencedAssemblies().Any(a => a.FullName == shareLib))
+                return null;
+            return t;
         }
 
         public ObjectData FindObjectData(object obj)
@@ -372,6 +385,7 @@ namespace ShareLib
             return vs;
         }
 
+        [ShareRPC]
         public void Test(ShareClient a, ShareClient b)
         {
 
@@ -401,27 +415,43 @@ namespace ShareLib
 
         public void ProcessRPC(InvokeRPCMessage irm)
         {
-            object o = FindObjectData(irm.targetObject).obj;
+            ObjectData od = FindObjectData(irm.targetObject);
+            if (od == null)
+            {
+                log.RecoverableError("Got an RPC call for an unknown object");
+                return;
+            }
+            object o = od.obj;
 
-            // Find appropriate method
+            // Find appropriate method; only those marked ShareRPC may be called
             MethodInfo mi = null;
 
             foreach (MethodInfo m in o.GetType().GetMethods())
             {
                 if (m.Name == irm.methodName && m.GetParameters().Length ==
-                    irm.serializedArguments.Length)
+                    irm.serializedArguments.Length && m.IsDefined(typeof(ShareRPC), true))
                 {
                     mi = m;
                     break;
                 }
             }
 
+            if (mi == null)
+            {
+                log.RecoverableError("Got an RPC call for a method that cannot be called: " + irm.methodName);
+                return;
+            }
 
             // Deserialize arguments
             object[] args = new object[irm.serializedArguments.Length];
             for (int i = 0; i < args.Length; i++)
             {
                 ValueUpdateStatus vus = DeserializeValueType(mi.GetParameters()[i].ParameterType, irm.serializedArguments[i], out args[i]);
+                if (vus != ValueUpdateStatus.Success)
+                {
+                    log.RecoverableError("Got an RPC call whose argument has not arrived: " + irm.methodName);
+                    return;
+                }
             }
 
             // Call

@@ -86,6 +86,7 @@ namespace Lidgren.Network
         public void Write(int value) { Write(BitConverter.GetBytes(value)); }
         public void Write(long value) { Write(BitConverter.GetBytes(value)); }
         public void Write(double value) { Write(BitConverter.GetBytes(value)); }
+        public void Write(float value) { Write(BitConverter.GetBytes(value)); }
 
         public void Write(string value)
         {
@@ -108,6 +109,7 @@ namespace Lidgren.Network
         public int ReadInt32() { return BitConverter.ToInt32(ReadBytes(4), 0); }
         public long ReadInt64() { return BitConverter.ToInt64(ReadBytes(8), 0); }
         public double ReadDouble() { return BitConverter.ToDouble(ReadBytes(8), 0); }
+        public float ReadSingle() { return BitConverter.ToSingle(ReadBytes(4), 0); }
         public string ReadString() { return Encoding.UTF8.GetString(ReadBytes(ReadInt32())); }
 
         public int PeekInt32()
