@@ -13,6 +13,8 @@ namespace Tests
         {
             Run(() =>
             {
+                // A group without usemtl draws with the default material
+                Mesh.LoadObj("data/nogroup.obj", new Vector3(1, 1, 1)).RenderGL(1);
                 var mesh = Mesh.LoadObj("data/twoparts.obj", new Vector3(20, 20, 20));
                 Gl.glTranslated(4, 24, 0);
                 mesh.RenderGL(1);

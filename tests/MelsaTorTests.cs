@@ -180,6 +180,11 @@ namespace Tests
             Assert.Equal(new[] { 1, 1 }, back.submeshes.Select(s => s.triangles.Count));
             Assert.Equal(new MyColor(0, 0, 1, 1), back.submeshes[1].material.diffuse);
             Assert.Equal(mesh.submeshes[0].triangles[0].vertices.Select(v => v.pos), back.submeshes[0].triangles[0].vertices.Select(v => v.pos));
+            Assert.Single(Mesh.LoadObj("data/nogroup.obj", new Vector3(1, 1, 1)).submeshes[0].triangles);
+            // Files that another reader holds open still load
+            using (File.Open("data/twoparts.obj", FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (File.Open("data/twoparts.mtl", FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.NotNull(Mesh.LoadObj("data/twoparts.obj", new Vector3(1, 1, 1)));
 
             var errors = Logging.messages.Count;
             Assert.Null(Mesh.LoadObj("data/missing.obj", new Vector3(1, 1, 1)));

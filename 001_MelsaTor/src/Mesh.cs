@@ -15,7 +15,8 @@ namespace MelsaTor
         public class Submesh
         {
             public List<Triangle> triangles = new List<Triangle>();
-            public Material material;
+            // A group with no usemtl line keeps the default material
+            public Material material = new Material();
 
             /// <summary>
             /// Ambient and diffuse both take the diffuse colour, and every material colour uses the
@@ -139,7 +140,7 @@ namespace MelsaTor
             int numTris = 0;
 
             FileStream stream;
-            try { stream = File.Open(filename, FileMode.Open); }
+            try { stream = File.OpenRead(filename); }
             catch (Exception e)
             {
                 Logging.RecoverableError("Error trying to open mesh file " + filename + ": " + e.Message);
@@ -177,9 +178,14 @@ namespace MelsaTor
                 else if (tok == "usemtl")
                 {
                     string name = line.Dequeue();
-                    // The material name must already be loaded by an earlier mtllib line, and a
-                    // group must come before usemtl.
+                    // The material name must already be loaded by an earlier mtllib line. Before
+                    // any group line, a submesh is started.
                     Material usedMat = materials[name];
+                    if (submesh == null)
+                    {
+                        submesh = new Submesh();
+                        result.submeshes.Add(submesh);
+                    }
                     submesh.material = usedMat;
                 }
                 else if (tok == "v")
@@ -216,6 +222,12 @@ namespace MelsaTor
                 }
                 else if (tok == "f")
                 {
+                    // Faces before any group line go into a submesh of their own
+                    if (submesh == null)
+                    {
+                        submesh = new Submesh();
+                        result.submeshes.Add(submesh);
+                    }
                     Triangle tri = new Triangle();
                     tri.submesh = submesh;
                     for (int i = 0; i < 3; i ++)
@@ -284,7 +296,7 @@ namespace MelsaTor
         static bool LoadMaterials (string filename, Dictionary<string, Material> materials)
         {
             FileStream stream;
-            try { stream = File.Open(filename, FileMode.Open); }
+            try { stream = File.OpenRead(filename); }
             catch (Exception e)
             {
                 Logging.RecoverableError("Error trying to open material file " + filename + ": " + e.Message);
@@ -403,6 +415,7 @@ namespace MelsaTor
                 writer.WriteLine("Ka " + material.ambient.R + " " + material.ambient.G + " " + material.ambient.B);
                 writer.WriteLine("Ks " + material.specular.R + " " + material.specular.G + " " + material.specular.B);
                 writer.WriteLine("Ke " + material.emissive.R + " " + material.emissive.G + " " + material.emissive.B);
+                writer.WriteLine("Ns " + material.shininess);
                 // Alpha is written as the d value but is not read back by LoadMaterials.
                 writer.WriteLine("d " + material.diffuse.A);
                 writer.WriteLine();

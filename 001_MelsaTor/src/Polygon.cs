@@ -590,7 +590,12 @@ namespace MelsaTor
 
             var tempStrip = new GpcWrapper.gpc_tristrip();
             GpcWrapper.GpcWrapper.gpc_polygon_to_tristrip(ref unscaled, ref tempStrip);
-            return gpc_tristrip_ToPolygons(tempStrip);
+            var result = gpc_tristrip_ToPolygons(tempStrip);
+
+            GpcWrapper.GpcWrapper.Free_gpc_polygon(unscaled);
+            GpcWrapper.GpcWrapper.gpc_free_tristrip(ref tempStrip);
+
+            return result;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace MelsaTor
             {
                 // The lower priority sorts first. The order among equal priorities is not fixed,
                 // because ArrayList.Sort is not stable.
-                return priority - ((PrioritizedDelegate)other).priority;
+                return priority.CompareTo(((PrioritizedDelegate)other).priority);
             }
         }
 

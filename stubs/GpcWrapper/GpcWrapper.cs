@@ -92,6 +92,14 @@ namespace GpcWrapper
             Marshal.FreeCoTaskMem(polygon.hole);
         }
 
+        public static void gpc_free_tristrip(ref gpc_tristrip tristrip)
+        {
+            for (var s = 0; s < tristrip.num_strips; s++)
+                Marshal.FreeCoTaskMem(ReadList(tristrip.strip, s).vertex);
+            Marshal.FreeCoTaskMem(tristrip.strip);
+            tristrip = new gpc_tristrip();
+        }
+
         static gpc_vertex_list ReadList(IntPtr lists, int index)
         {
             return (gpc_vertex_list)Marshal.PtrToStructure(new IntPtr(lists.ToInt64() + index * ListSize), typeof(gpc_vertex_list));
