@@ -64,9 +64,12 @@ namespace Tests
             Assert.False(far.destroyed);
             Pump(() => World(client) != null && World(client).players.Count == 2 && Named(client, "target").health < 1, server.Update, client.Update);
 
-            target.health = 0.1;
-            world.laserShots.Add(fire(new Vector2(95, 0)));
-            Program.ServerTick(server, game);
+            // Five hits of .2 destroy a player at full health
+            for (var i = 0; i < 4; i++)
+            {
+                world.laserShots.Add(fire(new Vector2(95, 0)));
+                Program.ServerTick(server, game);
+            }
             Assert.True(target.destroyed);
             Assert.Equal(0, target.health);
             var ignored = fire(new Vector2(95, 0));

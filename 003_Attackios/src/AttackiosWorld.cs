@@ -37,9 +37,9 @@ namespace Attackios
 						shot.destroyed = true;//then the shot has been destroyed, but the enemy player may not have been destroyed
 
 						target.health -= LaserShot.Damage;//the laser damages the enemy's health
-						// Health exactly 0 does not destroy; with 1 and damage .2, floating point
-						// decides whether the fifth hit leaves a tiny positive value.
-						if (target.health < 0)
+						// Health at 0 destroys, and so does the rounding left by five hits of .2
+						// from 1.
+						if (target.health < 1e-9)
 						{//if the enemy player is out of health
 							target.destroyed = true;//then the player is destroyed
 							target.health = 0;//the player's health cannot be nagative
