@@ -344,6 +344,7 @@ namespace Attackios
                     effect.DirectionalLight1.Direction = new Vector3(0.3f, 0.3f, 0.6f); // range is 0 to 1 for each axis
                     Vector3 dir = effect.DirectionalLight1.Direction;
                     dir.Normalize();
+                    effect.DirectionalLight1.Direction = dir;
                     effect.DirectionalLight2.Enabled = true; // enable each light individually
                     effect.View = view;
                     effect.Projection = projection;
@@ -374,6 +375,7 @@ namespace Attackios
                             effect.DirectionalLight1.Direction = new Vector3(0.3f, 0.3f, 0.6f); // range is 0 to 1 for each axis
                             Vector3 dir = effect.DirectionalLight1.Direction;
                             dir.Normalize();
+                            effect.DirectionalLight1.Direction = dir;
                             effect.DirectionalLight2.Enabled = true; // enable each light individually
                             effect.View = view;
                             effect.Projection = projection;
@@ -431,7 +433,7 @@ namespace Attackios
             basicEffect.DirectionalLight0.Enabled = true; // enable each light individually
             basicEffect.DirectionalLight1.Enabled = true; // enable each light individually
             basicEffect.DirectionalLight1.Direction = new Vector3(0.3f, 0.3f, 0.6f); // range is 0 to 1 for each axis
-            basicEffect.DirectionalLight1.Direction.Normalize();
+            basicEffect.DirectionalLight1.Direction = Vector3.Normalize(basicEffect.DirectionalLight1.Direction);
             basicEffect.DirectionalLight2.Enabled = true; // enable each light individually
             basicEffect.View = view;
             basicEffect.Projection = projection;
@@ -446,6 +448,8 @@ namespace Attackios
                     VertexPositionColor[] pointList = new VertexPositionColor[2];
                     VertexBuffer vertexBuffer = new VertexBuffer(GraphicsDevice, VertexPositionColor.SizeInBytes * pointList.Length, BufferUsage.None);
                     vertexBuffer.SetData<VertexPositionColor>(pointList);
+                    // Nothing draws from this buffer, so it is released at once
+                    vertexBuffer.Dispose();
                     
                     // The position comes from wall-clock time since createdTime rather than being
                     // stored each frame, so it relies on the same clock used when the shot was

@@ -28,6 +28,12 @@ namespace Attackios
             // Lets the form see Escape even while a control has focus.
             this.KeyPreview = true;
             this.KeyDown += new KeyEventHandler(MatchmakingScreen_KeyDown);
+            this.FormClosed += new FormClosedEventHandler(MatchmakingScreen_FormClosed);
+        }
+
+        void MatchmakingScreen_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            networkTimer.Dispose();
         }
 
         void MatchmakingScreen_KeyDown(object sender, KeyEventArgs e)

@@ -143,6 +143,8 @@ namespace Microsoft.Xna.Framework
             Y /= length;
             Z /= length;
         }
+
+        public static Vector3 Normalize(Vector3 value) { value.Normalize(); return value; }
     }
 
     public struct Matrix
@@ -368,11 +370,13 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class VertexBuffer
+    public class VertexBuffer : IDisposable
     {
         public VertexBuffer(GraphicsDevice device, int sizeInBytes, BufferUsage usage) { }
 
         public void SetData<T>(T[] data) { }
+
+        public void Dispose() { }
     }
 }
 
