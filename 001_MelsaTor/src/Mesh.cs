@@ -163,6 +163,12 @@ namespace MelsaTor
             foreach (Queue<string> line in lines)
             {
                 string tok = line.Dequeue();
+                // A usemtl or face line before any group line starts a submesh of its own
+                if ((tok == "usemtl" || tok == "f") && submesh == null)
+                {
+                    submesh = new Submesh();
+                    result.submeshes.Add(submesh);
+                }
                 // Each group starts a new submesh; the group name is read but not kept.
                 if (tok == "g")
                 {
@@ -178,14 +184,8 @@ namespace MelsaTor
                 else if (tok == "usemtl")
                 {
                     string name = line.Dequeue();
-                    // The material name must already be loaded by an earlier mtllib line. Before
-                    // any group line, a submesh is started.
+                    // The material name must already be loaded by an earlier mtllib line.
                     Material usedMat = materials[name];
-                    if (submesh == null)
-                    {
-                        submesh = new Submesh();
-                        result.submeshes.Add(submesh);
-                    }
                     submesh.material = usedMat;
                 }
                 else if (tok == "v")
@@ -222,12 +222,6 @@ namespace MelsaTor
                 }
                 else if (tok == "f")
                 {
-                    // Faces before any group line go into a submesh of their own
-                    if (submesh == null)
-                    {
-                        submesh = new Submesh();
-                        result.submeshes.Add(submesh);
-                    }
                     Triangle tri = new Triangle();
                     tri.submesh = submesh;
                     for (int i = 0; i < 3; i ++)
