@@ -12,7 +12,7 @@ namespace ShareLib
 
         public void Encode(NetBuffer msg)
         {
-               msg.Write(1);
+               msg.Write((int)ShareLibMessageType.PublishRefTypeMessage);
                msg.Write(objectGUID.data);
                msg.Write(typeAssemblyQualifiedName);
 

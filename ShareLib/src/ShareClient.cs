@@ -63,8 +63,8 @@ namespace ShareLib
 
                     // Manage error messages
                     case NetMessageType.ConnectionRejected:
-                        string resana = readBuffer.ReadString();
-                        log.RecoverableError("Rejected: " + resana);
+                        string reason = readBuffer.ReadString();
+                        log.RecoverableError("Rejected: " + reason);
                         break;
                     case NetMessageType.DebugMessage:
                     case NetMessageType.VerboseDebugMessage:

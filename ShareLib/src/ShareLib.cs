@@ -34,7 +34,7 @@ namespace ShareLib
 		}
 		public ShareGUID(int clientId, uint objectId)
 		{
-			data = ((long)clientId << 32) + (long)objectId;
+			data = ((long)clientId << 32) + objectId;
 		}
 		
 		static public ShareGUID Null = new ShareGUID(-1, 0);

@@ -373,7 +373,6 @@ namespace ShareLib
             }
 
             // Deserialize and set
-            NetBuffer nb = new NetBuffer(fum.data);
             object ret;
             ValueUpdateStatus vs = DeserializeValueType(fd.Type, fum.data, out ret);
             if(vs == ValueUpdateStatus.Success)
