@@ -32,9 +32,8 @@ namespace MelsaTor
         {
             get
             {
-                var s = Side;
                 // Uses only X and Y, so this is the footprint area in the XY plane.
-                return s.X * Side.Y;
+                return Side.X * Side.Y;
             }
         }
 

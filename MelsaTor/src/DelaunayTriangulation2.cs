@@ -83,8 +83,7 @@ namespace MelsaTor
             double max = Math.Max(Math.Abs(triangulationPoints[0].X), Math.Abs(triangulationPoints[0].Y));
             for (var i = 1; i < triangulationPoints.Count; i++)
             {
-                var t = triangulationPoints[i];
-                var x = Math.Abs(t.X);
+                var x = Math.Abs(triangulationPoints[i].X);
                 var y = Math.Abs(triangulationPoints[i].Y);
                 if (x > max)
                     max = x;

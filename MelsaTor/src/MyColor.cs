@@ -82,9 +82,9 @@ namespace MelsaTor
         /// The cast to byte truncates, so 0.999 gives 254; values outside 0..1 do not clamp and
         /// give unpredictable bytes.
         /// </summary>
-        public System.Windows.Media.Color SystemColor { get { return System.Windows.Media.Color.FromArgb((byte)(A * (double)255), (byte)(R * (double)255), (byte)(G * (double)255), (byte)(B * (double)255)); } }
+        public System.Windows.Media.Color SystemColor { get { return System.Windows.Media.Color.FromArgb((byte)(A * 255), (byte)(R * 255), (byte)(G * 255), (byte)(B * 255)); } }
 
-	    public System.Drawing.Color SystemDrawingColor { get { return System.Drawing.Color.FromArgb((int)(byte)(A * (double)255), (int)(byte)(R * (double)255), (int)(byte)(G * (double)255), (int)(byte)(B * (double)255)); } }
+	    public System.Drawing.Color SystemDrawingColor { get { return System.Drawing.Color.FromArgb((byte)(A * 255), (byte)(R * 255), (byte)(G * 255), (byte)(B * 255)); } }
         /// <summary>
         /// Packs red in the low byte and blue in bits 16 to 23; for example pure red gives
         /// 0x0000FF.

@@ -693,8 +693,7 @@ namespace MelsaTor
 
         public List<Polygon> TriangulateGPC(bool delaunay)
         {
-            var result = GetUnoptimizedTriangles();
-            return result;
+            return GetUnoptimizedTriangles();
         }
 
         /// <summary>
