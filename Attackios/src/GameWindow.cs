@@ -446,10 +446,6 @@ namespace Attackios
                 if (!laserShot.destroyed)
                 {
                     VertexPositionColor[] pointList = new VertexPositionColor[2];
-                    VertexBuffer vertexBuffer = new VertexBuffer(GraphicsDevice, VertexPositionColor.SizeInBytes * pointList.Length, BufferUsage.None);
-                    vertexBuffer.SetData<VertexPositionColor>(pointList);
-                    // Nothing draws from this buffer, so it is released at once
-                    vertexBuffer.Dispose();
                     
                     // The position comes from wall-clock time since createdTime rather than being
                     // stored each frame, so it relies on the same clock used when the shot was
@@ -480,7 +476,7 @@ namespace Attackios
 
         private void DrawHud()
         {
-            GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, pointList, 0, 8, lineListIndices, 0, 7);
+            GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, pointList, 0, points, lineListIndices, 0, 7);
         }
     }
 }

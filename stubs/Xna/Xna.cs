@@ -370,13 +370,11 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class VertexBuffer : IDisposable
+    public class VertexBuffer
     {
         public VertexBuffer(GraphicsDevice device, int sizeInBytes, BufferUsage usage) { }
 
         public void SetData<T>(T[] data) { }
-
-        public void Dispose() { }
     }
 }
 
