@@ -18,7 +18,7 @@ namespace Tests
     {
         static AttackiosWorld World(ShareViewer viewer)
         {
-            return viewer.sharedObjects.Select(o => o.obj).OfType<AttackiosWorld>().FirstOrDefault();
+            return Shared<AttackiosWorld>(viewer);
         }
 
         static PlayerInfo Named(ShareViewer viewer, string name)
